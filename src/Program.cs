@@ -1,0 +1,18 @@
+namespace CompactForIA
+{
+    static class Program
+    {
+        /// <summary>
+        ///  The main entry point for the application.
+        /// </summary>
+        [STAThread]
+        static void Main()
+        {
+            // To customize application configuration such as set high DPI settings or default font,
+            // see https://aka.ms/applicationconfiguration.
+            ApplicationConfiguration.Initialize();
+            // Runs the message loop until the main form closes.
+            Application.Run(new frmMain());
+        }
+    }
+}
