@@ -7,7 +7,7 @@ namespace CompactForIA
             Application.EnableVisualStyles();
             // This must run before any window is created.
             Application.SetCompatibleTextRenderingDefault(false);
-            Application.SetHighDpiMode(HighDpiMode.SystemAware);
+            // SetHighDpiMode exists only in newer .NET; .NET Framework 4.8 and Mono have no such member.
         }
     }
 }

@@ -84,6 +84,10 @@ namespace CompactForIA
                 };
             }
 
+            // Each assignment below saves the boxes into _projectSettings, so the loaded values are
+            // read first.
+            string excludedDirs = _projectSettings.ExcludedDirs, hideWords = _projectSettings.HideWords;
+
             // An empty saved value keeps whatever the box already shows, such as the designer
             // defaults.
             if (!string.IsNullOrEmpty(_projectSettings.AcceptedExtensions))
@@ -91,13 +95,13 @@ namespace CompactForIA
                 txtExtensionsAccepted.Text = _projectSettings.AcceptedExtensions;
             }
 
-            if (!string.IsNullOrEmpty(_projectSettings.ExcludedDirs))
+            if (!string.IsNullOrEmpty(excludedDirs))
             {
-                txtExcludeDirectories.Text = _projectSettings.ExcludedDirs;
+                txtExcludeDirectories.Text = excludedDirs;
             }
 
             // Hide words are always replaced, even by an empty value.
-            txtHideWords.Text = _projectSettings.HideWords;
+            txtHideWords.Text = hideWords;
         }
 
         private void SaveProjectSettings()
@@ -117,7 +121,7 @@ namespace CompactForIA
 
         private void btnGetDir_Click(object sender, EventArgs e)
         {
-            folderBrowserDialog1.InitialDirectory = Environment.CurrentDirectory;
+            folderBrowserDialog1.SelectedPath = Environment.CurrentDirectory;
             if (folderBrowserDialog1.ShowDialog(this) == DialogResult.OK)
             {
                 txtPath.Text = folderBrowserDialog1.SelectedPath;
@@ -139,12 +143,12 @@ namespace CompactForIA
 
             // Extensions are lowercased and given a leading dot, so "CS;.Js" becomes ".cs" and
             // ".js".
-            var extensionAccepted = txtExtensionsAccepted.Text.Split(';', StringSplitOptions.RemoveEmptyEntries)
+            var extensionAccepted = txtExtensionsAccepted.Text.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries)
                                              .Select(ext => ext.StartsWith(".") ? ext.ToLower() : "." + ext.ToLower())
                                              .ToList();
 
             var excludedDirectories = new HashSet<string>(
-                txtExcludeDirectories.Text.Split(';', StringSplitOptions.RemoveEmptyEntries)
+                txtExcludeDirectories.Text.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries)
                                           .Select(d => d.ToLower()));
 
             var filteredFiles = new List<string>();
