@@ -79,6 +79,7 @@ public static class MauiProgram
             // Transient, so each resolve creates a new LicensePage, while MainPage and App are
             // shared.
             builder.Services.AddTransient<LicensePage>();
+            builder.Services.AddSingleton(sp => sp.GetRequiredService<SubscriptionManager>().LicenseService);
             builder.Services.AddSingleton<App>();
 
             // Returned inside the using block, so the resource stream is disposed after the host
