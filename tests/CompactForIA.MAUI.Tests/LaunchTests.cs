@@ -13,4 +13,15 @@ public class LaunchTests
         Assert.Equal("Free Trial - 14 days remaining", app.Find<Label>("lblLicenseStatus").Text);
         Assert.Contains("== Compact for IA v1.0 ==", app.Output);
     }
+
+    [Fact]
+    public void TrialLineSaysExpiredAfterTheTrialEnds()
+    {
+        using var app = new AppDriver();
+        File.WriteAllText(Path.Combine(app.AppDataDirectory, "CompactForIA.trial"), DateTime.UtcNow.AddDays(-15).ToString("o"));
+
+        app.Start();
+
+        Assert.Equal("Trial Expired", app.Find<Label>("lblLicenseStatus").Text);
+    }
 }
