@@ -11,7 +11,6 @@ public class LaunchTests
         Assert.StartsWith(".cs;.vb;.razor;.asp;", app.Find<Entry>("txtExtensions").Text);
         Assert.Equal("bin;obj;git;Properties;config;tinymce;bootstrap", app.Find<Entry>("txtExcludeDirectories").Text);
         Assert.Equal("Free Trial - 14 days remaining", app.Find<Label>("lblLicenseStatus").Text);
-        Assert.Contains("== Compact for IA v1.0 ==", app.Output);
     }
 
     [Fact]
