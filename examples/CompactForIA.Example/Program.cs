@@ -18,6 +18,8 @@ var main = ((Shell)window.Page!).CurrentPage;
 
 Console.WriteLine($"> path: {folder}");
 main.FindByName<Entry>("txtPath").Text = folder;
+// The new path rebuilds the list: the user waits for it before going on.
+WaitFor(() => main.FindByName<Button>("btnGetList").IsEnabled);
 Console.WriteLine($"> hide words: {hideWords}");
 main.FindByName<Editor>("txtHideWords").Text = hideWords;
 Console.WriteLine("> Get List");
