@@ -73,8 +73,15 @@ namespace CompactForIA
             {
                 string json = System.IO.File.ReadAllText(jsonPath);
                 // Deserialize returns null for a JSON "null" document, so fall back to empty
-                // settings.
-                _projectSettings = JsonSerializer.Deserialize<ProjectSettings>(json) ?? new ProjectSettings();
+                // settings; a corrupt file falls back to them too.
+                try
+                {
+                    _projectSettings = JsonSerializer.Deserialize<ProjectSettings>(json) ?? new ProjectSettings();
+                }
+                catch (JsonException)
+                {
+                    _projectSettings = new ProjectSettings();
+                }
             }
             else
             {
@@ -152,11 +159,13 @@ namespace CompactForIA
                                           .Select(d => d.ToLower()));
 
             var filteredFiles = new List<string>();
+            bool traversed = false;
 
             try
             {
                 // If traversal fails partway, the files found up to that point are still listed.
                 TraverseDirectory(selectedPath, extensionAccepted, excludedDirectories, filteredFiles);
+                traversed = true;
             }
             catch (UnauthorizedAccessException ex)
             {
@@ -187,9 +196,10 @@ namespace CompactForIA
 
             var existingFilePaths = new HashSet<string>(filteredFiles);
 
-            // Drops saved states for paths no longer found. ToList copies the keys so the
+            // Drops saved states for paths no longer found, once the whole tree was walked: after a
+            // partial walk, files not reached keep theirs. ToList copies the keys so the
             // dictionary can be changed inside the loop.
-            foreach (var path in _projectSettings.Files.Keys.Where(path => !existingFilePaths.Contains(path)).ToList())
+            foreach (var path in _projectSettings.Files.Keys.Where(path => traversed && !existingFilePaths.Contains(path)).ToList())
             {
                 _projectSettings.Files.Remove(path);
             }
@@ -253,7 +263,7 @@ namespace CompactForIA
                             try
                             {
                                 // The header is written before reading, so an unreadable file
-                                // still leaves its header.
+                                // still leaves its header, followed by the error.
                                 writer.WriteLine("// File: " + item.Text);
                                 string content = File.ReadAllText(item.Text, Encoding.UTF8);
                                 // Hide words are separated by "###" and removed case-sensitively,
@@ -266,9 +276,11 @@ namespace CompactForIA
                                 writer.WriteLine(content);
                                 writer.WriteLine();
                             }
-                            catch (Exception)
+                            catch (Exception ex)
                             {
                                 // File access error handling
+                                writer.WriteLine("[Error reading file: " + ex.Message + "]");
+                                writer.WriteLine();
                             }
                         }
                     }
@@ -295,10 +307,16 @@ namespace CompactForIA
         }
 
         /// <summary>
-        /// A new path reloads that project's settings, then rebuilds the list.
+        /// A new path reloads that project's settings, then rebuilds the list. A path that is not an
+        /// existing folder, such as one still being typed, is left alone: Get List reports it.
         /// </summary>
         private void TxtPath_TextChanged(object sender, EventArgs e)
         {
+            if (!Directory.Exists(txtPath.Text))
+            {
+                return;
+            }
+
             LoadProjectSettings();
             btnGetList.PerformClick();
         }

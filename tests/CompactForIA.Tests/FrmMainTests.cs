@@ -63,9 +63,18 @@ namespace CompactForIA.Tests
                 Assert.Equal("secret", app.Text("txtHideWords"));
                 Assert.Equal(new[] { file }, app.Listed);
 
+                // A path being typed is not a folder yet: nothing is loaded, saved or shown.
                 app.Type("txtPath", Path.Combine(app.Root, "missing"));
-
+                Assert.Empty(app.Messages);
+                Assert.False(File.Exists(Path.Combine(Path.GetDirectoryName(app.SettingsFile), "missing.json")));
+                app.Click("btnGetList");
                 Assert.Equal("This folder does not exist!", app.Messages.Last());
+
+                // A corrupt settings file loads as empty settings.
+                File.WriteAllText(app.SettingsFile, "{\"HideWords\":");
+                app.Type("txtPath", app.Project);
+                Assert.Equal("", app.Text("txtHideWords"));
+                Assert.Equal(new[] { file }, app.Listed);
             }
         }
 
