@@ -24,6 +24,8 @@ public partial class MainPage : ContentPage
     private bool _isLoading = false;
     private bool _isUpdatingCheckboxes = false;
     private readonly SubscriptionManager _subscriptionManager;
+    private NSUrl? _pickedFolderUrl;
+    private int _scanCount;
 
     public MainPage(SubscriptionManager subscriptionManager)
     {
@@ -127,12 +129,18 @@ public partial class MainPage : ContentPage
             return;
         }
 
-        // A corrupt JSON file throws here. No handler is shown, so the exception reaches the async
-        // void OnPathChanged caller.
+        // A corrupt JSON file starts fresh settings, as a missing one does.
         if (File.Exists(settingsPath))
         {
             var json = File.ReadAllText(settingsPath);
-            _projectSettings = JsonSerializer.Deserialize<ProjectSettings>(json) ?? new ProjectSettings();
+            try
+            {
+                _projectSettings = JsonSerializer.Deserialize<ProjectSettings>(json) ?? new ProjectSettings();
+            }
+            catch (JsonException)
+            {
+                _projectSettings = new ProjectSettings { ProjectPath = txtPath.Text };
+            }
         }
         else
         {
@@ -242,9 +250,8 @@ public partial class MainPage : ContentPage
                     if (e.Urls != null && e.Urls.Length > 0)
                     {
                         var url = e.Urls[0];
-                        // Security-scoped access is released as soon as the path is read. Later
-                        // reads of the folder rely on whatever access the app has without that
-                        // scope.
+                        // Security-scoped access is kept for the later scan and reads of the folder,
+                        // and released when another folder is picked.
                         var started = url.StartAccessingSecurityScopedResource();
                         if (started)
                         {
@@ -256,7 +263,8 @@ public partial class MainPage : ContentPage
                             }
                             finally
                             {
-                                url.StopAccessingSecurityScopedResource();
+                                _pickedFolderUrl?.StopAccessingSecurityScopedResource();
+                                _pickedFolderUrl = url;
                             }
                         }
                         else
@@ -293,9 +301,9 @@ public partial class MainPage : ContentPage
 
     private void OnPathChanged(object? sender, TextChangedEventArgs e)
     {
-        // The guard drops path changes that happen while settings are loading. Loading never
-        // writes txtPath, so user edits always reach this point.
-        if (_isLoading) return;
+        // The guard drops path changes that happen while settings are loading, and paths that are
+        // not an existing folder, such as one still being typed: Get List reports those.
+        if (_isLoading || !Directory.Exists(txtPath.Text)) return;
         // Settings must load before the list is built so that saved per-file check states are
         // found in _projectSettings.Files.
         LoadProjectSettings();
@@ -421,12 +429,15 @@ public partial class MainPage : ContentPage
         btnGetList.IsEnabled = false;
         btnGetList.Text = "Scanning...";
         // The list is cleared before the scan. If the scan fails, the list stays empty and Compact
-        // reports that there are no files.
+        // reports that there are no files. Only the latest scan fills it, so scans that overlap
+        // don't add their files twice.
+        var scan = ++_scanCount;
         _fileItems.Clear();
 
         try
         {
             var filteredFiles = await TraverseDirectoryAsync(directory, extensionAccepted, excludedDirectories);
+            if (scan != _scanCount) return;
             
             foreach (var file in filteredFiles)
             {
@@ -548,14 +559,15 @@ public partial class MainPage : ContentPage
                 try
                 {
                     // With Use Regex off, each line is escaped and matched as literal text. A
-                    // pattern that fails to compile is dropped without any notice.
+                    // pattern that fails to compile stops Compact before anything is written.
                     var regexOptions = RegexOptions.Compiled | (caseSensitive ? RegexOptions.None : RegexOptions.IgnoreCase);
                     var regexPattern = useRegex ? pattern : Regex.Escape(pattern);
                     compiledPatterns.Add(new Regex(regexPattern, regexOptions));
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-                    // Skip invalid regex patterns
+                    await DisplayAlert("Error", $"Invalid hide word pattern \"{pattern}\": {ex.Message}", "OK");
+                    return;
                 }
             }
 
@@ -575,9 +587,8 @@ public partial class MainPage : ContentPage
                     {
                         try
                         {
-                            // The header is written before the read. If reading fails, the empty
-                            // catch below leaves this header without a body or a blank line after
-                            // it.
+                            // The header is written before the read. If reading fails, the catch
+                            // below writes the error in place of the body.
                             writer.WriteLine($"// File: {file}");
                             string content;
                             var extension = Path.GetExtension(file).ToLowerInvariant();
@@ -594,29 +605,40 @@ public partial class MainPage : ContentPage
                                             var words = page.GetWords();
                                             if (words != null && words.Any())
                                             {
-                                                // PDF y grows upward, so sorting by descending Top
-                                                // reads from the top of the page down, and Left
-                                                // breaks ties from left to right.
-                                                var sortedWords = words.OrderByDescending(w => w.BoundingBox.Top)
-                                                                       .ThenBy(w => w.BoundingBox.Left)
-                                                                       .ToList();
-
                                                 double? lastTop = null;
                                                 // The tolerance is in PDF points. A word whose Top
-                                                // differs from the previous word's by more than 5
+                                                // is more than 5 below its line's first word's
                                                 // starts a new line. For example, 700.0 to 698.5
                                                 // stays on the same line, while 700 to 688 breaks.
                                                 double threshold = 5;
 
+                                                // PDF y grows upward, so sorting by descending Top
+                                                // reads from the top of the page down. Each word
+                                                // takes its line's Top, so Left then orders a
+                                                // line's words from left to right.
+                                                var lineTops = new Dictionary<UglyToad.PdfPig.Content.Word, double>();
+                                                foreach (var word in words.OrderByDescending(w => w.BoundingBox.Top))
+                                                {
+                                                    if (lastTop == null || lastTop.Value - word.BoundingBox.Top > threshold)
+                                                    {
+                                                        lastTop = word.BoundingBox.Top;
+                                                    }
+                                                    lineTops[word] = lastTop.Value;
+                                                }
+                                                var sortedWords = lineTops.Keys.OrderByDescending(w => lineTops[w])
+                                                                       .ThenBy(w => w.BoundingBox.Left)
+                                                                       .ToList();
+
+                                                lastTop = null;
                                                 foreach (var word in sortedWords)
                                                 {
-                                                    if (lastTop != null && Math.Abs(word.BoundingBox.Top - lastTop.Value) > threshold)
+                                                    if (lastTop != null && lineTops[word] != lastTop.Value)
                                                     {
                                                         sb.AppendLine();
                                                     }
                                                     sb.Append(word.Text);
                                                     sb.Append(" ");
-                                                    lastTop = word.BoundingBox.Top;
+                                                    lastTop = lineTops[word];
                                                 }
                                                 // Two line breaks after each page leave one blank
                                                 // line between pages. Pages with no words add
@@ -693,14 +715,14 @@ public partial class MainPage : ContentPage
                             {
                                 try
                                 {
-                                    // The UTF8 property's decoder replaces invalid bytes and does
-                                    // not throw. Because of that, this catch does not fire for bad
-                                    // UTF-8.
-                                    content = File.ReadAllText(file, Encoding.UTF8);
+                                    // This decoder throws on bytes that aren't UTF-8, so a file in
+                                    // a legacy encoding is read again as Latin-1 (Encoding.Default
+                                    // is UTF-8 here too).
+                                    content = File.ReadAllText(file, new UTF8Encoding(false, true));
                                 }
                                 catch (DecoderFallbackException)
                                 {
-                                    content = File.ReadAllText(file, Encoding.Default);
+                                    content = File.ReadAllText(file, Encoding.Latin1);
                                 }
                             }
 
@@ -716,16 +738,17 @@ public partial class MainPage : ContentPage
                             writer.WriteLine(content);
                             writer.WriteLine();
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
-                            
+                            writer.WriteLine($"[Error reading file: {ex.Message}]");
+                            writer.WriteLine();
                         }
                     }
                 }
             });
 
-            // This point is reached even when some files failed inside the loop, because those
-            // errors are swallowed per file.
+            // This point is reached even when some files failed inside the loop: their errors are
+            // written in the file in place of their text.
             var openFolder = await DisplayAlert("File Created",
                 $"The text file was generated at:\n{outputFile}\n\nDo you want to open its folder?",
                 "Yes", "No");

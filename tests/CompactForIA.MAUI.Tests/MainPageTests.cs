@@ -34,6 +34,13 @@ public class MainPageTests
         Assert.True(app.Find<CheckBox>("chkCaseSensitive").IsChecked);
         Assert.False(app.Find<CheckBox>("chkUseRegex").IsChecked);
         Assert.Equal(new[] { notes }, app.Rows().Select(AppDriver.PathOf));
+
+        // A corrupt settings file loads as fresh settings.
+        File.WriteAllText(app.SettingsFile, """{"HideWords":""");
+        app.Type("txtPath", app.Home);
+        app.Type("txtPath", app.Project);
+        Assert.Equal("", app.Find<Editor>("txtHideWords").Text);
+        Assert.Equal(new[] { notes }, app.Rows().Select(AppDriver.PathOf));
     }
 
     [Fact]
@@ -45,7 +52,10 @@ public class MainPageTests
 
         app.Click("btnGetList");
         AppDriver.WaitFor(() => app.Output.Contains("[Error] Please select a directory first"));
+        // A path being typed is not a folder yet: Get List reports it, typing doesn't.
         app.Type("txtPath", Path.Combine(app.Home, "missing"));
+        Assert.DoesNotContain("[Error] This folder does not exist!", app.Output);
+        app.Click("btnGetList");
         AppDriver.WaitFor(() => app.Output.Contains("[Error] This folder does not exist!"));
         app.Type("txtPath", app.Project);
 
@@ -97,6 +107,13 @@ public class MainPageTests
         Assert.Contains("\"HideWords\": \"key\"", saved);
         Assert.Contains("\"UseRegex\": false", saved);
         Assert.Contains("\"CaseSensitive\": true", saved);
+
+        // Scans that overlap fill the list once.
+        for (var i = 0; i < 300; i++) app.AddFile($"f{i}.txt");
+        app.Find<Entry>("txtExtensions").Text = ".txt";
+        app.Type("txtExtensions", ".txt;.md");
+        AppDriver.WaitFor(() => app.Status == "found: 301 files");
+        Assert.Equal(301, app.Rows().Count);
     }
 
     [Fact]

@@ -20,13 +20,18 @@ public class RulesTests
     }
 
     [Fact]
-    public void HideWordsFollowTheRegexAndCaseOptionsAndSkipInvalidPatterns()
+    public void HideWordsFollowTheRegexAndCaseOptionsAndRefuseInvalidPatterns()
     {
         using var app = new AppDriver();
         app.AddFile("a.cs", "Key1 a.c abc");
         app.Type("txtPath", app.Project);
 
         app.Type("txtHideWords", "key\\d\n([\na.c");
+        app.Click("btnCompact");
+        AppDriver.WaitFor(() => app.Output.Contains("[Error] Invalid hide word pattern \"([\""));
+        Assert.False(File.Exists(app.OutputFile));
+
+        app.Type("txtHideWords", "key\\d\na.c");
         Assert.EndsWith("\n  \n\n", Compact(app));
 
         app.Find<CheckBox>("chkUseRegex").IsChecked = false;
@@ -76,14 +81,19 @@ public class RulesTests
     {
         using var app = new AppDriver();
         var pdf = new PdfDocumentBuilder();
-        pdf.AddPage(595, 842).AddText("Hello PDF", 12, new PdfPoint(50, 700), pdf.AddStandard14Font(Standard14Font.Helvetica));
+        var font = pdf.AddStandard14Font(Standard14Font.Helvetica);
+        // Two words of one line, the left one a point lower.
+        var page = pdf.AddPage(595, 842);
+        page.AddText("Hello", 12, new PdfPoint(50, 699), font);
+        page.AddText("PDF", 12, new PdfPoint(90, 700), font);
         File.WriteAllBytes(Path.Combine(app.Project, "a.pdf"), pdf.Build());
         using (var docx = WordprocessingDocument.Create(Path.Combine(app.Project, "b.docx"), DocumentFormat.OpenXml.WordprocessingDocumentType.Document))
         {
             docx.AddMainDocumentPart().Document = new W.Document(new W.Body(new W.Paragraph(new W.Run(new W.Text("Hel")), new W.Run(new W.Text("lo DOCX")))));
         }
         app.AddFile("c.rtf", @"{\rtf1\ansi{\fonttbl{\f0 Arial;}}\f0 Hello \b RTF\b0\par}");
-        app.Type("txtExtensions", ".pdf;.docx;.rtf");
+        File.WriteAllBytes(Path.Combine(app.Project, "d.txt"), System.Text.Encoding.Latin1.GetBytes("Hello café"));
+        app.Type("txtExtensions", ".pdf;.docx;.rtf;.txt");
         app.Type("txtPath", app.Project);
 
         var output = Compact(app);
@@ -91,5 +101,6 @@ public class RulesTests
         Assert.Contains("Hello PDF", output);
         Assert.Contains("Hello DOCX", output);
         Assert.Contains("Hello RTF", output);
+        Assert.Contains("Hello café", output);
     }
 }
