@@ -17,6 +17,7 @@ public partial class MainPage : ContentPage
 {
     private List<string> _allFiles = new();
     private List<CheckBox> _fileCheckboxes = new();
+    private string _listedPath = string.Empty;
     private readonly LicenseService _licenseService;
 
     public MainPage(LicenseService licenseService)
@@ -165,8 +166,9 @@ public partial class MainPage : ContentPage
         if (_fileCheckboxes.Any())
         {
             bool allChecked = _fileCheckboxes.All(cb => cb.IsChecked);
-            // Deshabilitar el checkbox "Marcar Todos" si todos están marcados
-            chkCheckAll.IsEnabled = !allChecked;
+            // Deshabilitar el checkbox "Marcar Todos" si todos están marcados, salvo cuando él
+            // mismo los marcó: así queda activo para desmarcarlos
+            chkCheckAll.IsEnabled = !allChecked || chkCheckAll.IsChecked;
         }
     }
 
@@ -200,6 +202,7 @@ public partial class MainPage : ContentPage
             _allFiles.Clear();
             _fileCheckboxes.Clear();
             filesList.Children.Clear();
+            _listedPath = txtPath.Text;
 
             // Obtener extensiones válidas
             var validExtensions = txtExtensions.Text.Split(',')
@@ -373,7 +376,7 @@ public partial class MainPage : ContentPage
             foreach (var inputPath in archivosSeleccionados)
             {
                 // Ruta logica compactado (archivos virtuales que se mandaran a IA)
-                var virtualPath = inputPath.Substring(txtPath.Text.Length)
+                var virtualPath = inputPath.Substring(_listedPath.Length)
                                            .TrimStart(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
 
                 sb.AppendLine($"File Path: =============================={Environment.NewLine}[{virtualPath}]");
@@ -471,7 +474,8 @@ public partial class MainPage : ContentPage
         
         if (removedWordsSet != null)
         {
-            // Modo texto exacto: procesar línea por línea con HashSet
+            // Modo texto exacto: procesar línea por línea con HashSet; una línea que es solo una
+            // palabra se salta, y en las demás se quita cada aparición
             var lines = text.Split('\n');
             var result = new StringBuilder();
             
@@ -482,6 +486,11 @@ public partial class MainPage : ContentPage
                 if (removedWordsSet.Contains(line.Trim()))
                 {
                     continue; // Saltar línea
+                }
+
+                foreach (var word in removedWordsSet)
+                {
+                    line = line.Replace(word, "", caseSensitive ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase);
                 }
                 
                 result.Append(line);

@@ -56,7 +56,15 @@ public partial class MainPage : ContentPage
         if (File.Exists(settingsFile))
         {
             string json = File.ReadAllText(settingsFile);
-            var settings = JsonSerializer.Deserialize<ProjectSettings>(json);
+            ProjectSettings? settings = null;
+            try
+            {
+                settings = JsonSerializer.Deserialize<ProjectSettings>(json);
+            }
+            catch (JsonException ex)
+            {
+                Console.WriteLine("Erreur lors du chargement : " + ex.Message);
+            }
 
             if (settings != null)
             {
@@ -75,8 +83,7 @@ public partial class MainPage : ContentPage
             txtExcludeDirectories.Text = "/.git,/bin,/obj,/vendor";
         }
 
-        if (!string.IsNullOrWhiteSpace(txtPath.Text))
-            filesList.ItemsSource = filteredFiles;
+        filesList.ItemsSource = filteredFiles;
     }
 
     private void SaveProjectSettings()
@@ -326,11 +333,12 @@ public partial class MainPage : ContentPage
                                     try
                                     {
                                         var regex = new Regex(word, regexOptions);
-                                        modLine = regex.Replace(modLine, string.Empty);
+                                        modLine = regex.Replace(modLine, m => { replaceCounter++; return string.Empty; });
                                     }
-                                    catch
+                                    catch (ArgumentException ex)
                                     {
-                                        // Si l'expression régulière est invalide, l'ignorer
+                                        // Une expression régulière invalide arrête tout avant l'écriture
+                                        throw new InvalidOperationException($"Expression régulière invalide : {word}", ex);
                                     }
                                 }
                             }
@@ -350,6 +358,7 @@ public partial class MainPage : ContentPage
                                     while ((index = modLine.IndexOf(word, comp)) >= 0)
                                     {
                                         modLine = modLine.Remove(index, word.Length);
+                                        replaceCounter++;
                                     }
                                 }
                             }
@@ -364,7 +373,6 @@ public partial class MainPage : ContentPage
                     processedItems.Add(item);
                     
                     processed++;
-                    replaceCounter += words.Count;
                     
                     // Mise à jour moins fréquente de l'UI (tous les 50 fichiers ou phase terminée)
                     if (processed % 50 == 0 || processed == totalCount)
@@ -402,6 +410,11 @@ public partial class MainPage : ContentPage
                     Toast.Make($"{totalCount} fichiers sont traités et optimisés.", ToastDuration.Long).Show();
                 });
             }
+            catch (Exception ex)
+            {
+                // Un fichier illisible ou supprimé est signalé au lieu de faire planter l'application
+                await Dispatcher.DispatchAsync(() => lblStatus.Text = $"Erreur : {ex.Message}");
+            }
             finally
             {
                 await Dispatcher.DispatchAsync(() => btnCompact.IsEnabled = true);
@@ -426,6 +439,7 @@ public partial class MainPage : ContentPage
                 urlPicker.DidPickDocumentAtUrls += (s, e) =>
                 {
                     var wasSecurityScopedResourceAccessed = false;
+                    var previousFolder = lastSelectedFolder;
 
                     lastSelectedFolder = e.Urls.FirstOrDefault();
                     if (lastSelectedFolder is null)
@@ -449,8 +463,10 @@ public partial class MainPage : ContentPage
                     }
                     finally
                     {
+                        // L'accès reste ouvert pour la lecture du dossier choisi ; celui du
+                        // dossier précédent est libéré
                         if (wasSecurityScopedResourceAccessed)
-                            lastSelectedFolder.StopAccessingSecurityScopedResource();
+                            previousFolder?.StopAccessingSecurityScopedResource();
                     }
                 };
 

@@ -247,7 +247,7 @@ public partial class MainPage : ContentPage
 
         try
         {
-            var extensions = txtExtensions.Text.Split(',')
+            var extensions = txtExtensions.Text.Split(',', StringSplitOptions.TrimEntries)
                 .Select(ext => (ext.StartsWith(".") == false) ?
                                     string.Concat(".", ext) :
                                     ext)
@@ -334,19 +334,29 @@ public partial class MainPage : ContentPage
                                HashSet<string> excludedDirectories,
                                List<string> filteredFiles)
     {
-        var files = Directory.GetFiles(currentPath);
-        var subDirectories = Directory.GetDirectories(currentPath);
+        string[] files, subDirectories;
+        try
+        {
+            files = Directory.GetFiles(currentPath);
+            subDirectories = Directory.GetDirectories(currentPath);
+        }
+        catch (UnauthorizedAccessException)
+        {
+            // Uma pasta sem permissão de leitura é pulada; as demais são listadas
+            return;
+        }
 
-        // Ignora diretórios ocultos e excluídos
-        if (excludedDirectories.Any(dir => currentPath.Contains(dir)) ||
-            currentPath.StartsWith("."))
+        // Ignora diretórios ocultos e excluídos, pelo nome da pasta
+        var dirName = Path.GetFileName(currentPath);
+        if (excludedDirectories.Contains(dirName) ||
+            dirName.StartsWith("."))
             return;
 
         foreach (var file in files)
         {
             try
             {
-                var fileExtension = Path.GetExtension(file).ToLower();
+                var fileExtension = Path.GetExtension(file);
 
                 // Verifica se a extensão está na lista de aceitas
                 // Case-sensitive ou case-insensitive dependendo do checkbox
