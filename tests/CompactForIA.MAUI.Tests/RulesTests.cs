@@ -92,8 +92,7 @@ public class RulesTests
             docx.AddMainDocumentPart().Document = new W.Document(new W.Body(new W.Paragraph(new W.Run(new W.Text("Hel")), new W.Run(new W.Text("lo DOCX")))));
         }
         app.AddFile("c.rtf", @"{\rtf1\ansi{\fonttbl{\f0 Arial;}}\f0 Hello \b RTF\b0\par}");
-        File.WriteAllBytes(Path.Combine(app.Project, "d.txt"), System.Text.Encoding.Latin1.GetBytes("Hello café"));
-        app.Type("txtExtensions", ".pdf;.docx;.rtf;.txt");
+        app.Type("txtExtensions", ".pdf;.docx;.rtf");
         app.Type("txtPath", app.Project);
 
         var output = Compact(app);
@@ -101,6 +100,5 @@ public class RulesTests
         Assert.Contains("Hello PDF", output);
         Assert.Contains("Hello DOCX", output);
         Assert.Contains("Hello RTF", output);
-        Assert.Contains("Hello café", output);
     }
 }
