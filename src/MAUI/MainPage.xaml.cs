@@ -102,13 +102,12 @@ public partial class MainPage : ContentPage
             return string.Empty;
         }
         var projectName = Path.GetFileName(txtPath.Text);
-        var normalizedPath = txtPath.Text;
         string hash;
         using (var sha256 = SHA256.Create())
         {
             // The hash is taken over the lower-cased path, so "/Users/X/App" and "/users/x/app"
             // share one settings file. The visible name prefix keeps its original case.
-            var hashBytes = sha256.ComputeHash(Encoding.UTF8.GetBytes(normalizedPath.ToLowerInvariant()));
+            var hashBytes = sha256.ComputeHash(Encoding.UTF8.GetBytes(txtPath.Text.ToLowerInvariant()));
             // The key is the first 8 hex digits of the SHA-256, which is 32 bits. The folder name
             // is placed in front of it, so two projects collide only when both the name and these
             // 32 bits match.
@@ -257,9 +256,7 @@ public partial class MainPage : ContentPage
                         {
                             try
                             {
-                                var path = url.Path;
-
-                                tcs.TrySetResult(path);
+                                tcs.TrySetResult(url.Path);
                             }
                             finally
                             {
@@ -269,9 +266,7 @@ public partial class MainPage : ContentPage
                         }
                         else
                         {
-                            var path = url.Path;
-
-                            tcs.TrySetResult(path);
+                            tcs.TrySetResult(url.Path);
                         }
                     }
                     else
@@ -785,8 +780,6 @@ public partial class MainPage : ContentPage
                     await UIApplication.SharedApplication.OpenUrlAsync(url, new UIApplicationOpenUrlOptions());
                 }
             });
-
-            await Task.CompletedTask;
         }
         catch (Exception ex)
         {
