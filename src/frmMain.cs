@@ -268,10 +268,10 @@ namespace CompactForIA
                                 string content = File.ReadAllText(item.Text, Encoding.UTF8);
                                 // Hide words are separated by "###" and removed case-sensitively,
                                 // in the order typed. With "abc###ab", "abc" is removed first.
-                                string[] stringArray = this.txtHideWords.Text.Split(new string[] { "###" }, StringSplitOptions.RemoveEmptyEntries);
-                                foreach (var str in stringArray)
+                                string[] hideWords = this.txtHideWords.Text.Split(new string[] { "###" }, StringSplitOptions.RemoveEmptyEntries);
+                                foreach (var hideWord in hideWords)
                                 {
-                                    content = content.Replace(str, "");
+                                    content = content.Replace(hideWord, "");
                                 }
                                 writer.WriteLine(content);
                                 writer.WriteLine();
