@@ -430,9 +430,9 @@ public partial class MainPage : ContentPage
                 foreach (var kvp in imagenesDict)
                 {
                     sb.AppendLine($"============ File Path: [{kvp.Key}]");
-                    foreach (var iterator in kvp.Value)
+                    foreach (var placeholder in kvp.Value)
                     {
-                        sb.AppendLine($"<[{iterator.Key}] Image Placeholder> {iterator.Value}");
+                        sb.AppendLine($"<[{placeholder.Key}] Image Placeholder> {placeholder.Value}");
                     }
                     sb.AppendLine($"============ File Path: [{kvp.Key}]");
                     sb.AppendLine();
@@ -513,12 +513,12 @@ public partial class MainPage : ContentPage
     /// </summary>
     private static string AddImageLabels(string text, string virtualPath, Dictionary<string, Dictionary<string, string>> imagenesDict)
     {
-        Dictionary<string, string>? placeholdes = null;
+        Dictionary<string, string>? placeholders = null;
 
-        imagenesDict.TryGetValue(virtualPath, out placeholdes);
-        if (placeholdes != null)
+        imagenesDict.TryGetValue(virtualPath, out placeholders);
+        if (placeholders != null)
         {
-            foreach (var kvp in placeholdes)
+            foreach (var kvp in placeholders)
             {
                 try
                 {

@@ -475,9 +475,9 @@ public partial class MainPage : ContentPage
                     Debug.WriteLine("Sélection du dossier annulée");
                 };
 
-                UIKit.UIWindow? KeyWindow = UIKit.UIApplication.SharedApplication.KeyWindow;
-                if (KeyWindow is not null && KeyWindow.RootViewController is not null)
-                    KeyWindow.RootViewController.PresentViewController(urlPicker, true, null);
+                UIKit.UIWindow? keyWindow = UIKit.UIApplication.SharedApplication.KeyWindow;
+                if (keyWindow is not null && keyWindow.RootViewController is not null)
+                    keyWindow.RootViewController.PresentViewController(urlPicker, true, null);
             });
         }
         catch (Exception ex)
